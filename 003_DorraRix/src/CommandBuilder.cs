@@ -1,5 +1,4 @@
 using Crestron.SimplSharp;
-using Crestron.SimplSharp.CrestronIO;
 
 namespace DorraRix
 {

@@ -534,17 +534,16 @@ namespace DorraRix {
                 // reset the strikes.
                 if (response != null && (response.message.Contains(address))) {
                     UpdateDebug(String.Format("ProcessResponse: {0}", response.message));
-                    // Any reply carrying this address clears the strike count before parsing. A
-                    // not-present reply then counts as exactly one fresh strike through
-                    // FailedResponse.
-                    strikeCount = 0;
 
-                    ResponseMotor parsedResponse = ResponseParser.ParseMotor(address, response);
+                    Response parsedResponse = ResponseParser.ParseMotor(address, response);
 
+                    // A not-present reply counts one more strike through FailedResponse; any other
+                    // reply carrying this address clears the count.
                     if (parsedResponse is ResponseMotorNotPresent) {
                         FailedResponse();
                     }
                     else {
+                        strikeCount = 0;
 
                         if (parsedResponse is ResponseMotorName) {
                             ProcessMotorNameResponse((ResponseMotorName)parsedResponse);

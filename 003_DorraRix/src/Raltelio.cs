@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using Crestron.SimplSharp;
-using Crestron.SimplSharpPro;
-using Crestron.SimplSharpPro.CrestronThread;
-using Crestron.SimplSharpPro.Diagnostics;
-using Crestron.SimplSharpPro.DeviceSupport;
 using CCI_Library;
 
 namespace DorraRix
@@ -389,11 +385,11 @@ namespace DorraRix
             try
             {
                 this.StopGatherTimer();
+                if (lastOut != null) lastOut = null;
                 this.GoodResponse();
 
                 comm.Start();
 
-                if (lastOut != null) lastOut = null;
                 UpdateDebug("GatherTimerEvent.Complete");
             }
             catch (Exception e) { UpdateDebug(string.Format("GatherTimerEvent.Exception.{0}", e.Message)); }
@@ -521,6 +517,13 @@ namespace DorraRix
 
                     Request request = CommandBuilder.GetHubHeartbeatQuery(this);
                     this.Enqueue(request, Raltelio.PRIORITY_QUERY);
+
+                    // Each component's own heartbeat (a motor's name query) goes with the hub's.
+                    List<Component> components = ComponentUtil.GetComponents(this.commandProcessor);
+                    foreach (Component component in components)
+                    {
+                        component.SendHeartbeat();
+                    }
                 }
             }
             catch (Exception e) { UpdateDebug(string.Format("SendHeartbeat.Exception.{0}", e.Message)); }
@@ -668,10 +671,10 @@ namespace DorraRix
                     {
                         UpdateDebug(string.Format("ResponseReceived: {0}", lastIn.message));
                         if (this.lastOut.sender != null) this.lastOut.sender.ProcessResponse(this.lastOut, this.lastIn);
-                        // Signals the queue that the request was answered, so the next one can be
-                        // sent. lastOut is cleared so a later message is not matched to it.
-                        this.GoodResponse();
+                        // lastOut is cleared so a later message is not matched to it, then the queue
+                        // is told the request was answered, so the next one is sent.
                         this.lastOut = null;
+                        this.GoodResponse();
                     }
                     else
                     {

@@ -190,6 +190,9 @@ namespace Crestron.RAD.DeviceTypes.RaltelioAutomate.Motor
         private void Component_OnCurrentPositionChange(object sender, IntegerEventArgs args)
         {
             if (EnableLogging) Log($"Motor.OnPositionChange: {component.address} | {args.payload}");
+            // A cleared position (after a Reset or a no-battery reply) is no report: the tile keeps
+            // ^Offline and the last position is kept for when the motor comes back.
+            if (component.currentPosition == null) return;
             // The motor reports position inverted relative to what the UI shows, so it is flipped
             // here. For example, a motor report of 30 is stored and shown as 70%. Every path that
             // sends a position back to the motor applies the same 100 minus x flip, so both

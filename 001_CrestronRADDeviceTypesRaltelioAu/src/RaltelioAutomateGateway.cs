@@ -1,15 +1,15 @@
 using Crestron.RAD.Common.Attributes.Programming;
 using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.Common.Enums;
-using Crestron.RAD.Common.Exceptions;
-using Crestron.RAD.Common.Factories;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.DeviceTypes.Gateway;
 using Crestron.RAD.DeviceTypes.RaltelioAutomate.Motor;
 using Crestron.SimplSharp;
 using System.Collections.Generic;
+using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
 using DorraRix;
 
 namespace Crestron.RAD.DeviceTypes.RaltelioAutomate.Driver
@@ -25,6 +25,33 @@ namespace Crestron.RAD.DeviceTypes.RaltelioAutomate.Driver
         }
 
         #endregion
+
+        private RaltelioAutomateGatewayTransport transport = null;
+
+        /// <summary>
+        /// Creates the transport to the hub at this address and the protocol over it, joins them,
+        /// and hands both to the base class with this gateway's logging.
+        /// </summary>
+        public void Initialize(IPAddress ipAddress, int port) {
+            transport = new RaltelioAutomateGatewayTransport();
+            transport.EnableLogging = EnableLogging;
+            transport.Initialize(ipAddress);
+
+            RaltelioAutomateGatewayProtocol protocol = new RaltelioAutomateGatewayProtocol(transport, Id);
+            protocol.EnableLogging = EnableLogging;
+            transport.Protocol = protocol;
+
+            ConnectionTransport = transport;
+            DeviceProtocol = protocol;
+        }
+
+        public override void Dispose() {
+            // The transport's Dispose is declared new, so only a call through its own type reaches it.
+            if (transport != null)
+                transport.Dispose();
+
+            base.Dispose();
+        }
         
         /// <summary>
         /// Explicit ITcp implementation that returns the port held by the base class.

@@ -79,14 +79,8 @@ namespace Crestron.RAD.DeviceTypes.Gateway
 
         public bool EnableLogging { get; set; }
 
-        public ISerialTransport Transport { get; private set; }
-
-        public byte Id { get; private set; }
-
         protected AGatewayProtocol(ISerialTransport transport, byte id)
         {
-            this.Transport = transport;
-            this.Id = id;
         }
 
         public void Log(string message)

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Hub
 {
-    public class HubStandIn : IDisposable
+    public class HubStandIn
     {
         public const int PORT = 1487;
         public const string NAME = "Hub";
@@ -62,11 +62,6 @@ namespace Hub
                 foreach (Socket client in this.clients) client.Dispose();
                 this.clients.Clear();
             }
-        }
-
-        public void Dispose()
-        {
-            this.Stop();
         }
 
         /// <summary>

@@ -100,44 +100,32 @@ namespace Crestron.RAD.Common.Attributes.Programming
     [AttributeUsage(AttributeTargets.Parameter)]
     public class DisplayAttribute : Attribute
     {
-        public string Name { get; private set; }
-
         public DisplayAttribute(string name)
         {
-            this.Name = name;
         }
     }
 
     [AttributeUsage(AttributeTargets.Parameter)]
     public class UnitAttribute : Attribute
     {
-        public Unit Unit { get; private set; }
-
         public UnitAttribute(Unit unit)
         {
-            this.Unit = unit;
         }
     }
 
     [AttributeUsage(AttributeTargets.Parameter)]
     public class MinAttribute : Attribute
     {
-        public int Value { get; private set; }
-
         public MinAttribute(int value)
         {
-            this.Value = value;
         }
     }
 
     [AttributeUsage(AttributeTargets.Parameter)]
     public class MaxAttribute : Attribute
     {
-        public int Value { get; private set; }
-
         public MaxAttribute(int value)
         {
-            this.Value = value;
         }
     }
 }

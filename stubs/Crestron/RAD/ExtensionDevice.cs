@@ -15,12 +15,9 @@ namespace Crestron.RAD.Common.Interfaces.ExtensionDevice
     {
         public string Id { get; private set; }
 
-        public DevicePropertyType Type { get; private set; }
-
         public PropertyDefinition(string id, DevicePropertyType type)
         {
             this.Id = id;
-            this.Type = type;
         }
     }
 
@@ -60,31 +57,22 @@ namespace Crestron.RAD.Common.Interfaces.ExtensionDevice
 
     public class ClassDefinition
     {
-        public string Name { get; private set; }
-
         public ClassDefinition(string name)
         {
-            this.Name = name;
         }
     }
 
     public class ObjectList
     {
-        public PropertyDefinition Definition { get; private set; }
-
         public ObjectList(PropertyDefinition definition)
         {
-            this.Definition = definition;
         }
     }
 
     public class ObjectValue
     {
-        public ClassDefinition Class { get; private set; }
-
         public ObjectValue(ClassDefinition classDefinition)
         {
-            this.Class = classDefinition;
         }
     }
 }

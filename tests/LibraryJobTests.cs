@@ -12,6 +12,7 @@ namespace Tests
         public void L1_ConnectsNamesTheHubInitializesOnceEveryMotorIsAndDisconnects()
         {
             using (Rig rig = new Rig("127.0.0.11", 111, "ABC:Kitchen:Den DEF:Study:Office", "ABC", "DEF"))
+            using (Rig alone = new Rig("127.0.0.21", 121, "ABC:Kitchen:Den"))
             {
                 rig.Connect();
                 Assert.True(rig.Saw("initialized: 1", 20));
@@ -22,6 +23,11 @@ namespace Tests
                 rig.Link.Disconnect();
                 Assert.True(rig.Saw("communicating: 0", 5));
                 Assert.True(rig.Saw("debug: Raltelio[111][ConnectStatusChange: False]", 5));
+
+                // A hub with no motors of its own finishes registration too, and initializes alone.
+                alone.Connect();
+                Assert.True(alone.Saw("hub mac: 00:1A:2B:3C:4D:5E", 20));
+                Assert.True(Until.True(() => alone.Link.IsInitialized() && alone.Count("initialized: 1") > 0, 20));
             }
         }
     }

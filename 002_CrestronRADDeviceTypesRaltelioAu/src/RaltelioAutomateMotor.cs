@@ -79,15 +79,16 @@ namespace Crestron.RAD.DeviceTypes.RaltelioAutomate.Motor
             component.OnCurrentPositionChange += Component_OnCurrentPositionChange;
             component.OnCurrentRotationChange += Component_OnCurrentRotationChange;
 
+            // The device is marked connected before its UI is built and before any initialization
+            // report, so the tile starts at the position. If a report later says offline,
+            // Component_OnInitializedChange flips the state and the tile shows offline.
+            Connected = true;
+
             // Device UI
             CreateUIDefinitions();
 
             // Initialize Motor
             this.component.Refresh();
-            // The device is marked connected right after asking for a refresh, before any
-            // initialization report. If a report later says offline, Component_OnInitializedChange
-            // flips the state and the tile shows offline.
-            Connected = true;
         }
 
         public override void Dispose()

@@ -169,6 +169,9 @@ namespace DorraRix {
 
         private void StopSetPollTimer() {
             try {
+                // Held against a tick on the timer thread, which restarts the timer under the same
+                // lock.
+                @lock.Enter();
                 if (!forceInitialized) {
                     if (setPollTimer != null) {
                         setPollTimer.Stop();
@@ -178,6 +181,8 @@ namespace DorraRix {
                 }
             } catch (Exception e) {
                 UpdateDebug(string.Format("StopSetPollTimer.Exception.{0}", e.Message));
+            } finally {
+                @lock.Leave();
             }
         }
 
@@ -195,16 +200,20 @@ namespace DorraRix {
         /// <summary>
         /// The timer is one-shot. Each tick queues one position query and then replaces the timer,
         /// giving a query about every 1.5 s until a reply falls within the target band, or Stop or
-        /// Reset ends it.
+        /// Reset ends it. A tick that finds the timer already stopped neither polls nor starts it
+        /// again.
         /// </summary>
         private void SetPollTimerEvent(object sender) {
             try {
-                if (!forceInitialized) {
+                @lock.Enter();
+                if (!forceInitialized && setPollTimer != null) {
                     SetPoll();
                     RestartSetPollTimer();
                 }
             } catch (Exception e) {
                 UpdateDebug(string.Format("SetPollTimerEvent.Exception.{0}", e.Message));
+            } finally {
+                @lock.Leave();
             }
         }
 

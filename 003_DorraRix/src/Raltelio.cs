@@ -854,17 +854,16 @@ namespace DorraRix
             List<Component> components = ComponentUtil.GetComponents(this.commandProcessor);
 
             this.Debug(string.Format("OnComponentRegistrationFinished: {0}", components.Count));
-            // With no components registered, RegistrationFinished stays false and GetInitialized
-            // does nothing.
+            // With no components registered, registration has still finished: GetInitialized then
+            // counts the hub alone.
             if (components.Count > 0)
             {
                 foreach (Component component in components)
                 {
                     component.RegisterComponentListener(this);
                 }
-
-                this.RegistrationFinished = true;
             }
+            this.RegistrationFinished = true;
         }
 
         public void Dispose()
@@ -910,6 +909,7 @@ namespace DorraRix
 
             // REMOVE EVENT HANDLERS
 
+            ComponentUtil.OnRegistrationFinished -= new EventHandler(ComponentUtil_OnRegistrationFinished);
             this.OnDebugChange = null;
             this.OnCommunicatingChange = null;
             this.OnInitializedChange = null;

@@ -118,7 +118,10 @@ namespace DorraRix {
 				OnError(e.Message);
 			} finally {
 				// Repeat the async callback for next time!
-				client.ReceiveDataAsync(new TCPClientReceiveCallback(myClient_TCPClientReceiveCallback));
+				// Disconnect or Dispose may have cleared the client while this message was handled.
+				if(client != null) { 
+					client.ReceiveDataAsync(new TCPClientReceiveCallback(myClient_TCPClientReceiveCallback));
+				}
 			}
 
 		}

@@ -230,6 +230,8 @@ namespace Tests
                 Socket peer = silent.AcceptSocket();
                 Assert.True(rig.Saw("debug: Raltelio[117][Strikeout]", 60));
                 Assert.Equal(3, rig.Count("debug: Raltelio[117][FailedResponse!]"));
+                // The struck-out link is dropped and connected again.
+                Assert.True(Until.True(() => silent.Pending(), 10));
                 peer.Dispose();
             }
             silent.Stop();

@@ -549,8 +549,9 @@ namespace DorraRix
             {
                 UpdateDebug("Strikeout");
                 this.Reset();
-                // A strikeout is handled like a lost connection: state is cleared and reconnection
-                // is scheduled.
+                // A strikeout is handled like a lost connection: state is cleared, the link is
+                // dropped so that Reconnect connects it again, and reconnection is scheduled.
+                if (this.transport != null) ((ITCPTransport)this.transport).Disconnect();
                 this.comm.StartReconnectionTimer();
             }
             catch (Exception e) { UpdateDebug(string.Format("Enqueue.Exception.{0}", e.Message)); }

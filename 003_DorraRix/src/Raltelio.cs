@@ -550,8 +550,8 @@ namespace DorraRix
                 UpdateDebug("Strikeout");
                 this.Reset();
                 // A strikeout is handled like a lost connection: state is cleared, the link is
-                // dropped so that Reconnect connects it again, and reconnection is scheduled.
-                if (this.transport != null) ((ITCPTransport)this.transport).Disconnect();
+                // closed quietly so that Reconnect connects it again, and reconnection is scheduled.
+                if (this.transport != null) this.transport.Dispose();
                 this.comm.StartReconnectionTimer();
             }
             catch (Exception e) { UpdateDebug(string.Format("Enqueue.Exception.{0}", e.Message)); }

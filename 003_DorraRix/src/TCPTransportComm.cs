@@ -119,7 +119,7 @@ namespace DorraRix {
 			} finally {
 				// Repeat the async callback for next time!
 				// Disconnect or Dispose may have cleared the client while this message was handled.
-				if(client != null) { 
+				if(client != null) {
 					client.ReceiveDataAsync(new TCPClientReceiveCallback(myClient_TCPClientReceiveCallback));
 				}
 			}

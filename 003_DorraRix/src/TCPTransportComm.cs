@@ -118,10 +118,7 @@ namespace DorraRix {
 				OnError(e.Message);
 			} finally {
 				// Repeat the async callback for next time!
-				// Disconnect or Dispose may have cleared the client while this message was handled.
-				if(client != null) {
-					client.ReceiveDataAsync(new TCPClientReceiveCallback(myClient_TCPClientReceiveCallback));
-				}
+				client.ReceiveDataAsync(new TCPClientReceiveCallback(myClient_TCPClientReceiveCallback));
 			}
 
 		}
